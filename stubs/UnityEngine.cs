@@ -146,8 +146,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width => 1920;
+        public static int height => 1080;
     }
 
     public enum KeyCode { None, Space, Escape, F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -65,10 +64,7 @@ namespace ShiftReport.Tests
         [Fact]
         public void AFailingHookIsCaughtAndLoggedOncePerInterval()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
+            string output = World.Output(() =>
             {
                 using (var world = new World())
                 {
@@ -77,12 +73,8 @@ namespace ShiftReport.Tests
                     world.Step(10.1f);
                     Safe.Run("test site", () => throw new InvalidOperationException("boom"));
                 }
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            var warnings = output.ToString().Split('\n').Where(l => l.Contains("test site skipped (InvalidOperationException: boom)"));
+            });
+            var warnings = output.Split('\n').Where(l => l.Contains("test site skipped (InvalidOperationException: boom)"));
             Assert.Equal(2, warnings.Count());
         }
     }

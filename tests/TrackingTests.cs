@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
 using HarmonyLib;
@@ -14,10 +12,7 @@ namespace ShiftReport.Tests
         [Fact]
         public void PluginLoadsWithItsSettingsAndHooks()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
+            string output = World.Output(() =>
             {
                 using (var world = new World(false, "KillBasePoints=25"))
                 {
@@ -29,12 +24,8 @@ namespace ShiftReport.Tests
                     Assert.Single(patches.Prefixes);
                     Assert.Single(patches.Postfixes);
                 }
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("[Info   :Shift Report] Shift Report: loaded", output.ToString());
+            });
+            Assert.Contains("[Info   :Shift Report] Shift Report: loaded", output);
         }
 
         [Fact]

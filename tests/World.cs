@@ -101,6 +101,17 @@ namespace ShiftReport.Tests
             return Result;
         }
 
+        /// <summary>What the action writes to the console, where the loader's logger writes.</summary>
+        public static string Output(Action action)
+        {
+            var output = new System.IO.StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
         public static PlayerStats Stats(LevelResult result, string name) => result.Players.Single(p => p.Name == name);
 
         public void Dispose()
