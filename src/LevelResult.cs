@@ -56,19 +56,14 @@ namespace ShiftReport
         public int Points => CarryPoints + KillPoints;
 
         /// <summary>
-        /// Brings both sample lists up to n entries, repeating the last value or starting at 0.
+        /// Brings both sample lists up to n entries with zeros, as for a player who joined late.
         /// </summary>
         public void PadSamples(int n)
         {
-            Pad(PointSamples, n);
-            Pad(EnergySamples, n);
-        }
-
-        private static void Pad(List<float> samples, int n)
-        {
-            float last = samples.Count > 0 ? samples[samples.Count - 1] : 0f;
-            while (samples.Count < n)
-                samples.Add(last);
+            while (PointSamples.Count < n)
+                PointSamples.Add(0f);
+            while (EnergySamples.Count < n)
+                EnergySamples.Add(0f);
         }
     }
 }

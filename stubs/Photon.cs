@@ -38,9 +38,7 @@ namespace ExitGames.Client.Photon
 
     public struct SendOptions
     {
-        public bool Reliability;
-
-        public static SendOptions SendReliable => new SendOptions { Reliability = true };
+        public static SendOptions SendReliable => new SendOptions();
     }
 }
 

@@ -150,7 +150,7 @@ namespace UnityEngine
         public static int height => 1080;
     }
 
-    public enum KeyCode { None, Space, Escape, F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }
+    public enum KeyCode { None, Space, F8, F9 }
 
     public static class Input
     {
@@ -275,11 +275,11 @@ namespace UnityEngine
         public float yMax => y + height;
     }
 
-    public enum HideFlags { None, HideAndDontSave = 61 }
+    public enum HideFlags { None, HideAndDontSave }
     public enum FontStyle { Normal, Bold }
-    public enum TextAnchor { MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5 }
+    public enum TextAnchor { MiddleLeft, MiddleCenter, MiddleRight }
     public enum TextClipping { Overflow, Clip }
-    public enum TextureFormat { RGBA32 = 4 }
+    public enum TextureFormat { RGBA32 }
     public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum ScaleMode { StretchToFill }
