@@ -682,8 +682,9 @@ namespace ShiftReport
             int textureHeight = Mathf.Max(16, Mathf.RoundToInt(plot.height));
 
             // Draw progress is bucketed into 24 steps so the software raster only rebuilds when the
-            // bucket changes rather than every frame.
-            int revealBucket = _revealActive ? Mathf.RoundToInt(_reveal * 24f) : 24;
+            // bucket changes rather than every frame. Rounding down keeps bucket 24 for the full
+            // reveal alone, so the finished graph is always rebuilt.
+            int revealBucket = _revealActive ? Mathf.FloorToInt(_reveal * 24f) : 24;
             int hash = GraphHash(result, revealBucket);
 
             if (_graph == null || _graphWidth != textureWidth || _graphHeight != textureHeight || _graphHash != hash)

@@ -63,8 +63,9 @@ namespace ShiftReport
         public static bool TryDecode(byte[] bytes, out LevelResult result)
         {
             result = null;
-            // Payloads shorter than 24 bytes are rejected before any read.
-            if (bytes == null || bytes.Length < 24)
+            // Payloads shorter than the 19-byte header of a result with no players are rejected
+            // before any read.
+            if (bytes == null || bytes.Length < 19)
                 return false;
             try
             {

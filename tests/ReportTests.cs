@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using UnityEngine;
@@ -78,6 +79,26 @@ namespace ShiftReport.Tests
                 Assert.Contains("READY: 2/2", world.Screen);
                 world.Step(1.1f);
                 Assert.Empty(world.Screen);
+            }
+        }
+
+        [Fact]
+        public void GraphIsCompleteWhenTheDrawInEnds()
+        {
+            using (var world = new World())
+            {
+                world.AddPlayer(1, "Ada");
+                world.StartLevel();
+                world.Step(120f);
+                world.Extract();
+                world.Step(3f);
+
+                var field = typeof(ReportUI).GetField("_graphPixels", BindingFlags.NonPublic | BindingFlags.Instance);
+                var report = typeof(Plugin).GetField("_report", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(world.Plugin);
+                var shown = (Color32[])((Color32[])field.GetValue(report)).Clone();
+                typeof(ReportUI).GetField("_graphHash", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(report, 0);
+                world.Step(World.Frame);
+                Assert.Equal((Color32[])field.GetValue(report), shown);
             }
         }
 

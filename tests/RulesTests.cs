@@ -38,8 +38,8 @@ namespace ShiftReport.Tests
             // Header: magic 4, version 1, day 4, duration 4, victory 1, unattributed 4, count 1.
             switch (fault)
             {
-                // A result with no players is a whole header, but under the 24-byte floor.
-                case "short": bytes = SnapshotCodec.Encode(new LevelResult()); break;
+                // A result with no players is the whole 19-byte header; one byte less is too short.
+                case "short": bytes = SnapshotCodec.Encode(new LevelResult()).Take(18).ToArray(); break;
                 case "magic": bytes[0] ^= 0xFF; break;
                 case "version": bytes[4] = 2; break;
                 case "truncated": bytes = bytes.Take(bytes.Length - 1).ToArray(); break;
