@@ -18,7 +18,7 @@ namespace ShiftReport
 
         private static readonly Color Bg = new Color32(8, 9, 8, 255);
         private static readonly Color Panel = new Color32(16, 18, 16, 255);
-        private static readonly Color Panel2 = new Color32(22, 25, 22, 255);
+        private static readonly Color InnerPanel = new Color32(22, 25, 22, 255);
         private static readonly Color HeaderBg = new Color32(12, 14, 12, 255);
         private static readonly Color Border = new Color32(232, 232, 226, 255);
         private static readonly Color Muted = new Color32(146, 152, 144, 255);
@@ -280,7 +280,7 @@ namespace ShiftReport
 
             Frame(new Rect(30f, 24f, 1860f, 168f), new Color(0.05f, 0.055f, 0.05f, 0.96f), accent, 2f);
 
-            Frame(new Rect(48f, 42f, 104f, 104f), Panel2, accent, 3f);
+            Frame(new Rect(48f, 42f, 104f, 104f), InnerPanel, accent, 3f);
 
             for (int i = 0; i < 5; i++)
             {
@@ -295,7 +295,7 @@ namespace ShiftReport
             string total = L("ИТОГО ЗАРАБОТАНО: ", "TOTAL EARNED: ") + Num(Animated(result.TotalPoints)) + L(" ОЧКОВ", " PTS");
             Label(new Rect(190f, 112f, 1370f, 44f), total, _subtitle, Green);
 
-            Frame(new Rect(1640f, 38f, 220f, 104f), Panel2, accent, 2f);
+            Frame(new Rect(1640f, 38f, 220f, 104f), InnerPanel, accent, 2f);
             Label(new Rect(1652f, 46f, 196f, 20f), L("ДЕНЬ", "DAY"), _tiny, Muted);
             Label(new Rect(1652f, 62f, 196f, 62f), result.Day.ToString(CultureInfo.InvariantCulture), _title, accent);
 
@@ -326,7 +326,7 @@ namespace ShiftReport
                 PlayerStats player = result.Players[i];
                 Color color = PlayerColor(player, i);
                 Rect row = new Rect(panel.x + 14f, listTop + i * (rowHeight + spacing), panel.width - 28f, rowHeight);
-                Frame(row, Panel2, color, 2f);
+                Frame(row, InnerPanel, color, 2f);
                 Fill(new Rect(row.x, row.y, 7f, row.height), color);
 
                 Label(new Rect(row.x + 20f, row.y + 8f, row.width - 32f, 28f), Truncate(player.Name, 18).ToUpperInvariant(), _name, Border);
@@ -357,7 +357,7 @@ namespace ShiftReport
             DrawLegend(result, 745f, 393f);
 
             Rect plot = new Rect(570f, 430f, 760f, 350f);
-            Frame(new Rect(plot.x - 4f, plot.y - 4f, plot.width + 8f, plot.height + 8f), Panel2, new Color(0.24f, 0.27f, 0.24f, 1f), 1f);
+            Frame(new Rect(plot.x - 4f, plot.y - 4f, plot.width + 8f, plot.height + 8f), InnerPanel, new Color(0.24f, 0.27f, 0.24f, 1f), 1f);
             DrawGraph(result, plot);
 
             float maxPoints = GraphMax(result);
@@ -375,7 +375,7 @@ namespace ShiftReport
                 Label(new Rect(x - 34f, plot.y + plot.height + 6f, 68f, 20f), time, _tiny, Muted);
             }
 
-            Frame(new Rect(520f, 820f, 840f, 58f), Panel2, new Color(0.25f, 0.28f, 0.25f, 1f), 1f);
+            Frame(new Rect(520f, 820f, 840f, 58f), InnerPanel, new Color(0.25f, 0.28f, 0.25f, 1f), 1f);
             Label(new Rect(534f, 832f, 260f, 18f), L("ВРЕМЯ СМЕНЫ", "SHIFT TIME"), _tiny, Muted);
             Label(new Rect(534f, 846f, 260f, 28f), FormatTime(result.Duration), _section, Border);
 
@@ -881,7 +881,7 @@ namespace ShiftReport
 
         private void Kpi(Rect rect, string caption, string value, Color color)
         {
-            Frame(rect, Panel2, new Color(0.26f, 0.29f, 0.26f, 1f), 1f);
+            Frame(rect, InnerPanel, new Color(0.26f, 0.29f, 0.26f, 1f), 1f);
             Label(new Rect(rect.x + 14f, rect.y + 10f, rect.width - 28f, 18f), caption, _tiny, Muted);
             Label(new Rect(rect.x + 14f, rect.y + 28f, rect.width - 28f, 54f), value, _points, color);
         }

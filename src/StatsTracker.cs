@@ -271,9 +271,9 @@ namespace ShiftReport
             string id = PlayerId(avatar);
             if (_byId.TryGetValue(id, out var existing))
             {
-                string freshName1 = ReadName(avatar);
-                if (!string.IsNullOrWhiteSpace(freshName1) && freshName1 != existing.Name)
-                    existing.Name = freshName1;
+                string name = ReadName(avatar);
+                if (!string.IsNullOrWhiteSpace(name) && name != existing.Name)
+                    existing.Name = name;
                 return existing;
             }
             // In solo runs, fold a new avatar into the existing player of the same name
