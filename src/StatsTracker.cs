@@ -573,7 +573,7 @@ namespace ShiftReport
         }
 
         // ---------------------------------------------------------------------
-        // Hard work
+        // Kills
         // ---------------------------------------------------------------------
 
         internal void RecordEnemyHit(HurtCollider collider, Enemy enemy)
