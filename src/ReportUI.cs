@@ -268,7 +268,7 @@ namespace ShiftReport
             }
 
             // Very light scanlines.
-            for (int y = 0; y < (int)CanvasHeight; y += 6)
+            for (int y = 0; y < CanvasHeight; y += 6)
             {
                 Fill(new Rect(0f, y, CanvasWidth, 1f), new Color(0f, 0f, 0f, 0.045f));
             }
@@ -818,8 +818,7 @@ namespace ShiftReport
                     continue;
                 }
 
-                Color color = PlayerColor(player, p);
-                Color32 color32 = (Color32)color;
+                Color32 color = PlayerColor(player, p);
 
                 int lastX = -1;
                 int lastY = -1;
@@ -845,7 +844,7 @@ namespace ShiftReport
 
                     if (lastX >= 0)
                     {
-                        DrawLine(pixels, width, height, lastX, lastY, x, y, color32, 2);
+                        DrawLine(pixels, width, height, lastX, lastY, x, y, color, 2);
                     }
 
                     lastX = x;
@@ -856,7 +855,7 @@ namespace ShiftReport
                 {
                     // A dot marks the newest drawn sample, which is the tip of the line while it
                     // grows.
-                    FillCircle(pixels, width, height, lastX, lastY, 3, color32);
+                    FillCircle(pixels, width, height, lastX, lastY, 3, color);
                 }
             }
 
